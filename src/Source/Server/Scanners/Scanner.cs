@@ -8,7 +8,7 @@ using System.IO;
 using System.Net;
 using System.Net.NetworkInformation;
 
-using SshNet;
+using Renci.SshNet;
 
 namespace PelviRel
 {
