@@ -75,6 +75,9 @@ def listen(port, serve):
     server.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
     server.bind((address, port))
     server.listen()
+    threading.Thread(target=accept, args=(server, serve), daemon=True).start()
+
+def accept(server, serve):
     while True:
         conn, _ = server.accept()
         threading.Thread(target=serve, args=(conn,), daemon=True).start()
@@ -106,9 +109,9 @@ def ssh(conn):
         transport.join(20)
 
 if "--hang" not in sys.argv:
-    threading.Thread(target=listen, args=(15001, client), daemon=True).start()
-threading.Thread(target=listen, args=(15002, client), daemon=True).start()
-threading.Thread(target=listen, args=(22, ssh), daemon=True).start()
+    listen(15001, client)
+listen(15002, client)
+listen(22, ssh)
 say("controller %s ready" % address)
 for line in sys.stdin:
     if line.strip():

@@ -44,8 +44,11 @@ namespace PelviRel
         {
             Ip,
             Port,
-            Active,
+            Login,
+            Password,
             Command,
+            Url,
+            Active,
             X,
             Y,
             Size,
