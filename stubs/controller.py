@@ -1,14 +1,16 @@
 #!/usr/bin/python3
 # Stand-in for one GRX controller (a Raspberry Pi with card readers), written from what
 # ScannerSocket and Scanner send and read; not the device's own program.
-#   /usr/bin/python3 stubs/controller.py ADDRESS [--hang]
+#   /usr/bin/python3 stubs/controller.py ADDRESS [--hang] [--password PASSWORD]
 # Port 15001 (events), 15002 (manager) and SSH on 22 at ADDRESS; each line typed on standard
 # input is queued as an event (e.g. 20261211081500,c:1A2B3C,b:26,r:1). --hang keeps 15001 closed,
-# as a controller that answers ping but whose program hangs. Every command given is printed.
+# as a controller that answers ping but whose program hangs; SSH takes user pi with PASSWORD
+# (by default Settings.mScannerPassword's). Every command given is printed.
 import socket, sys, threading
 import paramiko
 
 address = sys.argv[1]
+ssh_password = sys.argv[sys.argv.index("--password") + 1] if "--password" in sys.argv else "<ssh-password>"
 version = "1.0.0"
 events = []
 state = {"datetime": "", "readcards": "off", "cards": {}, "timezones": {}, "timezonecards": {}}
@@ -84,7 +86,7 @@ def accept(server, serve):
 
 class Ssh(paramiko.ServerInterface):
     def check_auth_password(self, username, password):
-        return paramiko.AUTH_SUCCESSFUL if (username, password) == ("pi", "<ssh-password>") else paramiko.AUTH_FAILED
+        return paramiko.AUTH_SUCCESSFUL if (username, password) == ("pi", ssh_password) else paramiko.AUTH_FAILED
     def get_allowed_auths(self, username):
         return "password"
     def check_channel_request(self, kind, chanid):

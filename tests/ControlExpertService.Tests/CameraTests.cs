@@ -35,8 +35,16 @@ namespace ControlExpertService.Tests
             Card card = Base.AddCard(0x1A2B3C);
             string file = Picture();
             Scanner scanner = Base.AddScanner("127.0.0.2", new ScannerItem { mReader = 1, mModeKD = ModeKD.None, mModeRCP1 = ModeRCP.Exit, mCamera = AddCamera("tajne") });
+            byte[] picture = File.ReadAllBytes(file);
+            File.WriteAllBytes(file, new byte[600 * 1024]);
             using (new Stub("camera.py", "127.0.0.1 18080 admin tajne " + file))
+            {
+                // a picture over the 512 KB buffer is dropped, and frees its connection
+                for (int i = 0; i < 2; i++)
+                    Assert.True(scanner.AddEvent("2026121108" + (13 + i) + "00,c:1A2B3C,b:26,r:1"));
+                File.WriteAllBytes(file, picture);
                 Assert.True(scanner.AddEvent("20261211081500,c:1A2B3C,b:26,r:1"));
+            }
             string hex = System.BitConverter.ToString(File.ReadAllBytes(file)).Replace("-", "").ToLower();
             Assert.Equal("2026-12-11 08:15:00|" + card.mId + "|" + scanner.mId + "|" + scanner.mItems[0].mId + "|1|" + hex,
                 Base.Query("ExpertPhoto", "SELECT DateTime, Card, Scanner, ScannerItem, Event, encode(Photo, 'hex') FROM Photos"));

@@ -1,5 +1,9 @@
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using Microsoft.Win32;
 using PelviRel;
 using Xunit;
 
@@ -43,6 +47,9 @@ namespace ControlExpertService.Tests
             Base.AddCard(0x1A2B3C);
             Base.AddScanner("127.0.0.2", Reader(1, true));
             Door.Start();
+            foreach (IPAddress address in NetworkInterface.GetAllNetworkInterfaces().SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address))
+                if (address.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(address))
+                    Assert.Throws<SocketException>(() => new TcpClient(address.ToString(), 13579));
             using (TcpClient door = new TcpClient("127.0.0.1", 13579))
             using (Stub controller = new Stub("controller.py", "127.0.0.2"))
             {
@@ -58,17 +65,45 @@ namespace ControlExpertService.Tests
         }
 
         [Fact]
-        public void HangingControllerIsRebootedOverSsh()
+        public void FailedInsertIsTriedAgainAndStopIsHeard()
         {
             Base.Open();
+            Base.AddScanner("127.0.0.2", Reader(1));
+            Base.Query("Expert", "ALTER TABLE AccessControlEvents RENAME TO Waiting");
+            using (Stub controller = new Stub("controller.py", "127.0.0.2"))
+            {
+                controller.Type("20261211081500,c:1A2B3C,b:26,r:1");
+                Scanner.Start();
+                Assert.True(controller.Printed("getevent"));
+                System.Threading.Thread.Sleep(2000);
+                Scanner.Stop();
+                bool stopped = Base.WaitFor(() => !Scanner.StillWorking());
+                Base.Query("Expert", "ALTER TABLE Waiting RENAME TO AccessControlEvents");
+                Assert.True(stopped);
+                Scanner.Start();
+                Assert.True(Base.WaitFor(() => Base.Query("Expert", "SELECT count(*) FROM AccessControlEvents") == "1"));
+                Scanner.Stop();
+            }
+            Assert.True(Base.WaitFor(() => !Scanner.StillWorking()));
+        }
+
+        [Fact]
+        public void HangingControllerIsRebootedOverSsh()
+        {
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Teltalix\ControlService"))
+                key.SetValue("ScannerPassword", Helper.Code("grx-2026"));
+            Settings.Load();
+            Base.Open();
             Scanner scanner = Base.AddScanner("127.0.0.3");
-            using (Stub controller = new Stub("controller.py", "127.0.0.3 --hang"))
+            using (Stub controller = new Stub("controller.py", "127.0.0.3 --hang --password grx-2026"))
             {
                 Scanner.Start();
                 Assert.True(controller.Printed("ssh: sudo shutdown -r +1", 60));
                 Assert.True(Base.WaitFor(() => scanner.mConnectionReboot));
                 Scanner.Stop();
             }
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Teltalix\ControlService"))
+                key.DeleteValue("ScannerPassword");
             Assert.True(Base.WaitFor(() => !Scanner.StillWorking()));
         }
 

@@ -22,6 +22,8 @@ namespace ControlExpertService.Tests
             Assert.Same(full, Card.Get(0x1A2B3CL));
             Assert.True(Card.Exist(0x2000001));
             Assert.False(Card.Exist(1));
+            Card.Select();
+            Assert.Equal(0x51A2B3C, Card.GetNumberShort(0x1A2B3C).mNumber);
         }
 
         [Fact]
@@ -112,6 +114,9 @@ namespace ControlExpertService.Tests
             item.mModeKD = ModeKD.None;
             item.mModeRCP2 = ModeRCP.None;
             Assert.Equal("Karta", evt.GetAction());
+            ScannerEvent unknown = new ScannerEvent(scanner);
+            unknown.Parse("20261211081500,c:1A2B3C,b:34,r:9");
+            Assert.Equal("Karta", unknown.GetAction());
 
             Assert.Equal("", scanner.GetItems());
             Assert.Equal(1, scanner.GetReader());

@@ -138,12 +138,12 @@ namespace PelviRel
                         byte[] b = new byte[mBufSize];
                         HttpWebRequest wrq = (HttpWebRequest)WebRequest.Create(mUrl);
                         wrq.Credentials = new NetworkCredential(mLogin, mPassword);
-                        WebResponse wrp = wrq.GetResponse();
-                        Stream s = wrp.GetResponseStream();
-                        while ((i = s.Read(b, size, 1000)) != 0) size += i;
-                        ms = new MemoryStream(b, 0, size);
-                        s.Close();
-                        wrp.Close();
+                        using (WebResponse wrp = wrq.GetResponse())
+                        using (Stream s = wrp.GetResponseStream())
+                        {
+                            while ((i = s.Read(b, size, 1000)) != 0) size += i;
+                            ms = new MemoryStream(b, 0, size);
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -181,17 +181,18 @@ namespace PelviRel
                         int size = 0;
                         HttpWebRequest wrq = (HttpWebRequest)WebRequest.Create(mUrl);
                         wrq.Credentials = new NetworkCredential(mLogin, mPassword);
-                        WebResponse wrp = wrq.GetResponse();
-                        Stream s = wrp.GetResponseStream();
-                        while ((i = s.Read(b, size, 1000)) != 0)
-                        { 
-                            size += i; 
+                        using (WebResponse wrp = wrq.GetResponse())
+                        using (Stream s = wrp.GetResponseStream())
+                        {
+                            while ((i = s.Read(b, size, 1000)) != 0)
+                            { 
+                                size += i; 
+                            }
+                            MemoryStream ms = new MemoryStream(b, 0, size);
+                            using (Image frame = Image.FromStream(ms))
+                                image = new Bitmap(frame);
+                            ms.Close();
                         }
-                        MemoryStream ms = new MemoryStream(b, 0, size);
-                        image = Image.FromStream(ms);
-                        ms.Close();
-                        s.Close();
-                        wrp.Close();
                     }
                 }
                 catch (Exception ex)

@@ -170,6 +170,7 @@ namespace PelviRel
                 return;
 
             mList.Clear();
+            mListShort.Clear();
             while (SqlBase.Read())
             {
                 Card c = new Card();

@@ -18,7 +18,7 @@ namespace PelviRel
         {
             mWorking = true;
 
-            mServer = new TcpListener(IPAddress.Any, 13579);
+            mServer = new TcpListener(IPAddress.Loopback, 13579);
             mServer.Start();
 
             mThread = new Thread(WaitForClient);

@@ -245,6 +245,8 @@ namespace PelviRel
                                 if (!mEvents.SendAndWaitForData("getnextevent"))
                                     break;
                             }
+                            else
+                                break;
                         }
 
                         // is it time to set date
@@ -420,7 +422,7 @@ namespace PelviRel
 
         public bool Reboot()
         {
-            SshClient client = new SshClient(mIp, "pi", "<ssh-password>");
+            SshClient client = new SshClient(mIp, Settings.mScannerUser, Settings.mScannerPassword);
             try
             {
                 client.Connect();

@@ -315,7 +315,7 @@ namespace PelviRel
 
         public bool IsKd()
         {
-            return mScannerItem.mModeKD == ModeKD.None ? false : true;
+            return mScannerItem == null || mScannerItem.mModeKD == ModeKD.None ? false : true;
         }
 
         public bool IsRcp()
