@@ -85,19 +85,19 @@ namespace PelviRel
 
         protected override void SetData(int index)
         {
-            switch (index)
+            switch ((Base)index)
             {
-                case 00: mData[00] = mIp; break;
-                case 01: mData[01] = mPort.ToString(); break;
-                case 02: mData[02] = mLogin; break;
-                case 03: mData[03] = Helper.Code(mPassword); break;
-                case 04: mData[04] = mCommand; break;
-                case 05: mData[05] = mUrl; break;
-                case 06: mData[06] = Helper.ToBool(mActive); break;
-                case 07: mData[07] = mX.ToString(); break;
-                case 08: mData[08] = mY.ToString(); break;
-                case 09: mData[09] = mSize.ToString(); break;
-                case 10: mData[10] = mDescription; break;
+                case Base.Ip: mData[index] = mIp; break;
+                case Base.Port: mData[index] = mPort.ToString(); break;
+                case Base.Login: mData[index] = mLogin; break;
+                case Base.Password: mData[index] = Helper.Code(mPassword); break;
+                case Base.Command: mData[index] = mCommand; break;
+                case Base.Url: mData[index] = mUrl; break;
+                case Base.Active: mData[index] = Helper.ToBool(mActive); break;
+                case Base.X: mData[index] = mX.ToString(); break;
+                case Base.Y: mData[index] = mY.ToString(); break;
+                case Base.Size: mData[index] = mSize.ToString(); break;
+                case Base.Description: mData[index] = mDescription; break;
             }
         }
         public string CreateSource()

@@ -179,7 +179,7 @@ namespace PelviRel
         /// </summary>
         public bool UpdateDay(int day)
         {
-            int index = 2 + day;
+            int index = (int)Base.Sunday + day;
             SetData(index);
 
             if (mBase[index] == mData[index]) return false;
