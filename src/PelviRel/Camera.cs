@@ -168,7 +168,7 @@ namespace PelviRel
         }
         public void GetPhotoProces()
         {
-            Image image = null;
+            Bitmap image = null;
 
             lock (mPhotoLock)
             {
@@ -200,7 +200,7 @@ namespace PelviRel
                     Console.WriteLine(ex.Message);
                 }
             }
-            SetViewPhoto((Bitmap)image);
+            SetViewPhoto(image);
 
             mPhotoThread = null;
         }

@@ -179,8 +179,7 @@ namespace PelviRel
                 c.mNumberShort = Helper.GetNumber26Bits(c.mNumber);
                 c.mVirtualNumber = SqlBase.GetString(02);
                 c.mCode = SqlBase.GetString(03);
-                int employeeId = SqlBase.GetInt(04);
-                c.mEmployee = Employee.Get(employeeId);
+                c.mEmployee = Employee.Get(SqlBase.GetInt(04));
                 c.mLastDateTime = SqlBase.GetDateTime(05);
                 c.mLastEvent = SqlBase.GetByte(06);
                 c.mLastScanner = Scanner.Get(SqlBase.GetInt(07));

@@ -84,7 +84,7 @@ namespace PelviRel
 
         public bool OrderControl
         {
-            get { return (mScannerItem != null && mScannerItem.mModeRCP1 == ModeRCP.OrderControl) ? true : false; }
+            get { return mScannerItem != null && mScannerItem.mModeRCP1 == ModeRCP.OrderControl; }
         }
 
         // constructor -------------------------------------------------------
@@ -315,7 +315,7 @@ namespace PelviRel
 
         public bool IsKd()
         {
-            return mScannerItem == null || mScannerItem.mModeKD == ModeKD.None ? false : true;
+            return mScannerItem != null && mScannerItem.mModeKD != ModeKD.None;
         }
 
         public bool IsRcp()

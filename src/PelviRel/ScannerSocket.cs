@@ -131,7 +131,7 @@ namespace PelviRel
 
         public Boolean SendAndWaitForData(string data)
         {
-            return (Send(data) ? WaitForData() : false);
+            return Send(data) && WaitForData();
         }
 
         public Boolean WaitForData()
